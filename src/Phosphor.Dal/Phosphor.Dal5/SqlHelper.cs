@@ -668,6 +668,7 @@ namespace Phosphor.Dal5
             
             this.pagemax = 0;
             this.pagemin = 0;
+            this.offset = 0;
             this.curpage = 1;
             if (!String.IsNullOrEmpty(this["curpage"]))
             {
@@ -833,9 +834,11 @@ namespace Phosphor.Dal5
                 cmd.CommandText = "select *,count(*) as fieldisexitscheckfield from " + tablename;
                 cmd.Connection = conn;
                 conn.Open();
-                DbDataReader dr = cmd.ExecuteReader();
-                dr.Read();
-                string val = Convert.ToString(dr[field]);
+                using (DbDataReader dr = cmd.ExecuteReader())
+                {
+                    dr.Read();
+                    string val = Convert.ToString(dr[field]);
+                }
                 conn.Close();
                 return true;
             }

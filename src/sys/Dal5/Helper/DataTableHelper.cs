@@ -75,7 +75,7 @@ namespace Phosphor.Dal5
 		}
 		public override bool get_first_rows()
 		{
-			return base.get_first_rows();
+			return query() && for_in_rows();
 		}
 	}
 }
