@@ -591,6 +591,35 @@ namespace Phosphor.Dal5
         /// <param name="sortkey">主键名</param>
         public virtual SqlHelper get_page_asc(string sortkey)
         {
+            this.get_total_rows();
+            get_page_param();
+            this.sql = Regex.Replace(this.sql, "^select", "select top " + this.pagesize);
+            if (this.pagemax == 0 && this.pagemin == 0 && this.offset == 0)//当前页第一页
+            {
+                this.sql = this.sql + " order by " + sortkey + " asc";
+            }
+            else if (this.offset == 0)//偏移量为0，当前页
+            {
+                where_replace(sortkey + " between " + pagemin + " and " + pagemax);
+            }
+            else if (this.offset > 0) //下一页
+            {
+                where_replace(sortkey + ">" + pagemax);
+                this.sql = this.sql + " order by " + sortkey + " asc";
+            }
+            else //上一页
+            {
+                where_replace(sortkey + "<" + pagemin);
+                this.sql = this.sql + " order by " + sortkey + " desc";
+            }
+            this.query();
+            this.data_table_sort(sortkey + " asc");
+            if (this.rowscount > 0)
+            {
+                this.pagemin = Convert.ToInt64(this.datatable.Rows[0][sortkey]);
+                this.pagemax = Convert.ToInt64(this.datatable.Rows[this.rowscount - 1][sortkey]);
+            }
+            this.set_page_param();
             return this;
         }
         /// <summary>
@@ -658,7 +687,8 @@ namespace Phosphor.Dal5
         /// </summary>
         public virtual bool get_around_desc(string sortkey)
         {
-            return true;
+            get_page_param();
+            return query();
         }
         /// <summary>
         /// 得到分页查询的参数
