@@ -28,9 +28,9 @@ namespace Phosphor.Dal5
                 for (int i = 0; i < dt.Columns.Count; i++)//这里写列名
                 {
                     sw.Write(dt.Columns[i]);
-                    sw.Write(' ');
+                    sw.Write('\t');
                 }
-                sw.Write(" ");
+                sw.Write("\r\n");
 
                 object[] columnValues = new object[dt.Columns.Count];
                 foreach (DataRow columnRowValues in dt.Rows)
@@ -39,9 +39,9 @@ namespace Phosphor.Dal5
                     for (int i = 0; i < dt.Columns.Count; i++)
                     {
                         sw.Write(columnValues[i]);
-                        sw.Write(' ');
+                        sw.Write('\t');
                     }
-                    sw.Write(" ");
+                    sw.Write("\r\n");
                 }
                 sw.Flush();
                 sw.Close();

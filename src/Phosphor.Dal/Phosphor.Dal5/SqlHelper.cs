@@ -895,7 +895,7 @@ namespace Phosphor.Dal5
             {
 
                 curContext.Response.AddHeader("content-disposition", "attachment;filename=" + HttpUtility.UrlEncode(FileName, System.Text.Encoding.UTF8) + ".xls");
-                curContext.Response.ContentType = "application nd.ms-excel";
+                curContext.Response.ContentType = "application/vnd.ms-excel";
                 curContext.Response.ContentEncoding = Encoding.UTF8;
                 curContext.Response.Charset = "utf-8";
 
