@@ -78,7 +78,10 @@ public class SqlServerStandIn
                 else if (type == Login7)
                     Send(Login(message));
                 else if (type == SqlBatch)
-                    Send(Batch(Encoding.Unicode.GetString(message, BitConverter.ToInt32(message, 0), message.Length - BitConverter.ToInt32(message, 0))));
+                {
+                    int headers = BitConverter.ToInt32(message, 0);//ALL_HEADERS, skipped
+                    Send(Batch(Encoding.Unicode.GetString(message, headers, message.Length - headers)));
+                }
                 else
                     return;
             }
