@@ -49,11 +49,12 @@ static class Db
         return h.datatable.Rows[0]["id"] + ".." + h.datatable.Rows[h.rowscount - 1]["id"] + "/" + h.rowscount;
     }
 
-    /// <summary>first page, the next one fed the previous page_param and curpage, and back one page, over 25 rows</summary>
+    /// <summary>first page, the next one fed the previous page_param and curpage, that one again, and back one page, over 25 rows</summary>
     public static void Paging(SqlHelper h)
     {
         Assert.Equal("25..16/10", Page(h, h.get_page_desc, null, null));
         Assert.Equal("16_25_1", h.page_param);
+        Assert.Equal("15..6/10", Page(h, h.get_page_desc, "2", h.page_param));
         Assert.Equal("15..6/10", Page(h, h.get_page_desc, "2", h.page_param));
         Assert.Equal("25..16/10", Page(h, h.get_page_desc, "1", h.page_param));
         Assert.Equal(3, h.totalpage);

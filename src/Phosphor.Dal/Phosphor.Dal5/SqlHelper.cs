@@ -519,10 +519,6 @@ namespace Phosphor.Dal5
             {
                 this.sql = this.sql + " order by " + sortkey + " desc";
             }
-            else if (this.offset == 0 && this.pagemax > 0)//下一页
-            {
-                where_replace(sortkey + ">" + pagemax);
-            }
             else if (this.offset == 0)//偏移量为0，当前页
             {
                 where_replace(sortkey + " between " + pagemin + " and " + pagemax);

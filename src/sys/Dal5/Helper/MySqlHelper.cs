@@ -48,12 +48,7 @@ namespace Phosphor.Dal5
 			}
 			else
 			{
-				//下一页
-				if(offset == 0 && pagemax > 0)
-				{   
-					where_replace(sortkey + ">" + pagemax);					
-				}
-				else if(offset == 0)
+				if(offset == 0)
 				{
 					where_replace(sortkey + " between " + pagemin + " and " + pagemax);
 				}
