@@ -1,7 +1,8 @@
 // Stand-in for SQL Server, for tests and tries: it is not SQL Server. It listens on 127.0.0.1 and speaks just
-// enough TDS 7.4 for System.Data.SqlClient (PRELOGIN, LOGIN7 with any login, SQL_BATCH), and runs each batch for
-// real on a SQLite file, after two rewrites of T-SQL that SQLite lacks: "select top N ..." to "select ... limit N"
-// and @@IDENTITY to last_insert_rowid(). Integer columns are sent as INTN(8), all others as NVARCHAR.
+// enough TDS 7.4 for System.Data.SqlClient (PRELOGIN, LOGIN7 with any login, SQL_BATCH, RPC of sp_executesql with
+// NVARCHAR parameters), and runs each batch or statement for real on a SQLite file, after two rewrites of T-SQL that
+// SQLite lacks: "select top N ..." to "select ... limit N" and @@IDENTITY to last_insert_rowid(). Integer columns are
+// sent as INTN(8), all others as NVARCHAR.
 // usage: mono SqlServerStandIn.exe <port> <sqlite-file>
 using System;
 using System.Collections.Generic;
@@ -17,7 +18,7 @@ using System.Threading;
 
 public class SqlServerStandIn
 {
-    const byte Prelogin = 0x12, Login7 = 0x10, SqlBatch = 0x01, Reply = 0x04;
+    const byte Prelogin = 0x12, Login7 = 0x10, SqlBatch = 0x01, Rpc = 0x03, Reply = 0x04;
     const ushort DoneError = 0x02, DoneCount = 0x10;
     readonly Stream stream;
     readonly SQLiteConnection db;
@@ -82,6 +83,8 @@ public class SqlServerStandIn
                     int headers = BitConverter.ToInt32(message, 0);//ALL_HEADERS, skipped
                     Send(Batch(Encoding.Unicode.GetString(message, headers, message.Length - headers)));
                 }
+                else if (type == Rpc)
+                    Send(ExecuteSql(message));
                 else
                     return;
             }
@@ -137,6 +140,7 @@ public class SqlServerStandIn
         Tokens tokens = new Tokens();
         tokens.EnvChange(1, database == "" ? "master" : database, "master");
         tokens.EnvChange(4, size.ToString(), packetsize.ToString());
+        tokens.Write(new byte[] { 0xE3, 8, 0, 7, 5, 0x09, 0x04, 0xD0, 0x00, 0x34, 0 });//ENVCHANGE: the collation, which SqlClient sends with NVARCHAR parameters
         byte[] program = Encoding.Unicode.GetBytes("SqlServerStandIn");
         tokens.Write((byte)0xAD);//LOGINACK: SQL interface, TDS 7.4, program name and version
         tokens.Write((ushort)(1 + 4 + 1 + program.Length + 4));
@@ -156,13 +160,32 @@ public class SqlServerStandIn
         return Regex.Replace(sql, "@@IDENTITY", "last_insert_rowid()", RegexOptions.IgnoreCase);
     }
 
-    byte[] Batch(string sql)
+    /// <summary>sp_executesql, SqlClient's form of a command with parameters: the statement, the declarations (skipped),
+    /// then each value, bound by name on SQLite. Each parameter is read as NVARCHAR of up to 4000 characters.</summary>
+    byte[] ExecuteSql(byte[] message)
+    {
+        BinaryReader rpc = new BinaryReader(new MemoryStream(message));
+        rpc.ReadBytes(rpc.ReadInt32() - 4);//ALL_HEADERS
+        ushort procedure = rpc.ReadUInt16();
+        rpc.ReadBytes(procedure == 0xFFFF ? 2 : procedure * 2);//procedure id or name
+        rpc.ReadUInt16();//option flags
+        List<SQLiteParameter> parameters = new List<SQLiteParameter>();
+        while (rpc.BaseStream.Position < message.Length)
+        {
+            string name = Encoding.Unicode.GetString(rpc.ReadBytes(rpc.ReadByte() * 2));
+            rpc.ReadBytes(2 + 2 + 5);//status, type, maximum length, collation
+            parameters.Add(new SQLiteParameter(name, Encoding.Unicode.GetString(rpc.ReadBytes(rpc.ReadUInt16()))));
+        }
+        return Batch(parameters[0].Value.ToString(), parameters.Skip(2).ToArray());
+    }
+
+    byte[] Batch(string sql, params SQLiteParameter[] parameters)
     {
         Tokens tokens = new Tokens();
         try
         {
             using (SQLiteCommand command = new SQLiteCommand(Rewrite(sql), db))
-            using (SQLiteDataReader reader = command.ExecuteReader())
+            using (SQLiteDataReader reader = Execute(command, parameters))
             {
                 if (reader.FieldCount == 0)
                 {
@@ -234,6 +257,12 @@ public class SqlServerStandIn
             tokens.Done(DoneError, 0);
             return tokens.ToArray();
         }
+    }
+
+    static SQLiteDataReader Execute(SQLiteCommand command, SQLiteParameter[] parameters)
+    {
+        command.Parameters.AddRange(parameters);
+        return command.ExecuteReader();
     }
 
     static bool IsInteger(Type type)

@@ -32,6 +32,8 @@ public class MsSqlHelperTests : IDisposable
         Assert.True(read.select().where("hits", "=", "2").get_first_rows());
         Assert.Equal("2 n2", read["id"] + " " + read["name"]);
         Assert.Equal("Int64", read.gettype("id"));
+        Assert.True(read.select().get_prev_rows("3", "hits=1"));
+        Assert.Equal("n1", read["name"]);
     }
 
     [Fact]

@@ -96,6 +96,9 @@ public class SqlLiteHelperTests
         Assert.True(h.select().get_next_rows("5"));
         Assert.Equal("6", h["id"]);
         Assert.False(h.select().get_prev_rows("1"));
+        h.prikey = "name";
+        Assert.True(h.select().get_prev_rows("n5"));
+        Assert.Equal("n4", h["name"]);
     }
 
     [Fact]

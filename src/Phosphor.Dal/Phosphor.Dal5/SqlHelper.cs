@@ -652,7 +652,7 @@ namespace Phosphor.Dal5
                 condition = " and " + condition;
             }
             this.onquery = for_in_rows;
-            return this.where(prikey + "=" + "(select max(" + prikey + ") from " + tablename + " where " + prikey + "<" + id + condition + ")").query();
+            return this.where(prikey + "=" + "(select max(" + prikey + ") from " + tablename + " where " + prikey + "<@id" + condition + ")").query_by_id(id);
         }
         /// <summary>
         /// 取得后面一行的数据
@@ -676,7 +676,26 @@ namespace Phosphor.Dal5
                 condition = " and " + condition;
             }
             this.onquery = for_in_rows;
-            return this.where(prikey + "=" + "(select min(" + prikey + ") from " + tablename + " where " + prikey + ">" + id + condition + ")").query();
+            return this.where(prikey + "=" + "(select min(" + prikey + ") from " + tablename + " where " + prikey + ">@id" + condition + ")").query_by_id(id);
+        }
+        /// <summary>
+        /// 执行SQL查询语句，主键值作为参数@id传入
+        /// </summary>
+        /// <param name="id">当前记录的主键值</param>
+        private bool query_by_id(string id)
+        {
+            DbParameter param = this.cmd.CreateParameter();
+            param.ParameterName = "@id";
+            param.Value = id;
+            this.cmd.Parameters.Add(param);
+            try
+            {
+                return this.query();
+            }
+            finally
+            {
+                this.cmd.Parameters.Clear();
+            }
         }
         /// <summary>
         /// 使用描述排序方式取得指定主键的上下两条记录
