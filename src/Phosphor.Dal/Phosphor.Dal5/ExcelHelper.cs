@@ -50,6 +50,7 @@ namespace Phosphor.Dal5
             catch
             {
                 sw.Close();
+                throw;
             }
 
         }
