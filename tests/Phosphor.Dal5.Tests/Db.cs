@@ -49,7 +49,8 @@ static class Db
         return h.datatable.Rows[0]["id"] + ".." + h.datatable.Rows[h.rowscount - 1]["id"] + "/" + h.rowscount;
     }
 
-    /// <summary>first page, the next one fed the previous page_param and curpage, that one again, and back one page, over 25 rows</summary>
+    /// <summary>first page, the next one fed the previous page_param and curpage, that one again, back one page, on two
+    /// pages and back two, over 25 rows</summary>
     public static void Paging(SqlHelper h)
     {
         Assert.Equal("25..16/10", Page(h, h.get_page_desc, null, null));
@@ -57,12 +58,17 @@ static class Db
         Assert.Equal("15..6/10", Page(h, h.get_page_desc, "2", h.page_param));
         Assert.Equal("15..6/10", Page(h, h.get_page_desc, "2", h.page_param));
         Assert.Equal("25..16/10", Page(h, h.get_page_desc, "1", h.page_param));
+        Assert.Equal("5..1/5", Page(h, h.get_page_desc, "3", h.page_param));
+        Assert.Equal("25..16/10", Page(h, h.get_page_desc, "1", h.page_param));
         Assert.Equal(3, h.totalpage);
 
         Assert.Equal("1..10/10", Page(h, h.get_page_asc, null, null));
         Assert.Equal("11..20/10", Page(h, h.get_page_asc, "2", h.page_param));
         Assert.Equal("1..10/10", Page(h, h.get_page_asc, "1", h.page_param));
+        Assert.Equal("21..25/5", Page(h, h.get_page_asc, "3", h.page_param));
+        Assert.Equal("1..10/10", Page(h, h.get_page_asc, "1", h.page_param));
 
         Assert.Equal("25..16/10", Page(h, (key, size) => h.get_page_custom(key + " desc", size), null, null));
+        Assert.Equal("15..6/10", Page(h, (key, size) => h.get_page_custom(key + " desc", size), "2", null));
     }
 }

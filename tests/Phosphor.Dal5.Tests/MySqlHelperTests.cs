@@ -63,7 +63,6 @@ public class MySqlHelperTests : IDisposable
         MySqlHelper h = Open();
         Db.Create(h, Id, 25);
         Db.Paging(h);
-        Assert.Equal("15..6/10", Db.Page(h, (key, size) => h.get_page_custom(key + " desc", size), "2", null));
     }
 
     [Fact]

@@ -106,10 +106,6 @@ public class SqlLiteHelperTests
     {
         SqlLiteHelper h = Db.Sqlite(25);
         Db.Paging(h);
-        Db.Page(h, h.get_page_desc, null, null);
-        Assert.Equal("5..1/5", Db.Page(h, h.get_page_desc, "3", h.page_param));
-        Assert.Equal("15..6/10", Db.Page(h, h.get_page_desc, "2", h.page_param));
-        Assert.Equal("21..25/5", Db.Page(h, (key, size) => h.get_page_custom(key, size), "3", null));
     }
 
     [Fact]

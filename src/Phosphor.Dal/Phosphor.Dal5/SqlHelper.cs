@@ -514,7 +514,7 @@ namespace Phosphor.Dal5
             
             this.get_total_rows();
             get_page_param();
-            this.sql = Regex.Replace(this.sql, "^select", "select top " + this.pagesize);
+            this.sql = Regex.Replace(this.sql, "^select", "select top " + Math.Max(this.pagesize, Math.Abs(this.offset)));
             if (this.pagemax == 0 && this.pagemin == 0 && this.offset == 0)//当前页第一页
             {
                 this.sql = this.sql + " order by " + sortkey + " desc";
@@ -534,6 +534,7 @@ namespace Phosphor.Dal5
                 this.sql = this.sql + " order by " + sortkey + " asc";
             }
             this.query();
+            this.skip_rows(Math.Abs(this.offset) - this.pagesize);
             this.data_table_sort(sortkey + " desc");
             if (this.rowscount > 0)
             {
@@ -567,6 +568,7 @@ namespace Phosphor.Dal5
             this.sql = Regex.Replace(this.sql, "^select", "select top " + this.pagesize * this.curpage);
             this.sql = this.sql + " order by " + orderby;
             this.query();
+            this.skip_rows(this.pagesize * (this.curpage - 1));
             this.set_page_param();
             return this;
         }
@@ -589,7 +591,7 @@ namespace Phosphor.Dal5
         {
             this.get_total_rows();
             get_page_param();
-            this.sql = Regex.Replace(this.sql, "^select", "select top " + this.pagesize);
+            this.sql = Regex.Replace(this.sql, "^select", "select top " + Math.Max(this.pagesize, Math.Abs(this.offset)));
             if (this.pagemax == 0 && this.pagemin == 0 && this.offset == 0)//当前页第一页
             {
                 this.sql = this.sql + " order by " + sortkey + " asc";
@@ -609,6 +611,7 @@ namespace Phosphor.Dal5
                 this.sql = this.sql + " order by " + sortkey + " desc";
             }
             this.query();
+            this.skip_rows(Math.Abs(this.offset) - this.pagesize);
             this.data_table_sort(sortkey + " asc");
             if (this.rowscount > 0)
             {
@@ -741,6 +744,17 @@ namespace Phosphor.Dal5
         {
             
             this.page_param = this.pagemin + "_" + this.pagemax + "_" + this.curpage;
+            return this;
+        }
+        /// <summary>
+        /// 去掉查询结果的前count行（select top取到的前面几页）
+        /// </summary>
+        private SqlHelper skip_rows(int count)
+        {
+            for (; count > 0 && this.rowscount > 0; count--, this.rowscount--)
+            {
+                this.datatable.Rows.RemoveAt(0);
+            }
             return this;
         }
         public SqlHelper data_table_sort(string sort)
