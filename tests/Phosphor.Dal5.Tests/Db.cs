@@ -49,8 +49,8 @@ static class Db
         return h.datatable.Rows[0]["id"] + ".." + h.datatable.Rows[h.rowscount - 1]["id"] + "/" + h.rowscount;
     }
 
-    /// <summary>first page, the next one fed the previous page_param and curpage, that one again, back one page, on two
-    /// pages and back two, over 25 rows</summary>
+    /// <summary>first page, the next one fed the previous page_param and curpage, that one again, back one page, two
+    /// pages forward and two back, over 25 rows</summary>
     public static void Paging(SqlHelper h)
     {
         Assert.Equal("25..16/10", Page(h, h.get_page_desc, null, null));
