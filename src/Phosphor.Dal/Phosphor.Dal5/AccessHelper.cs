@@ -24,9 +24,9 @@ namespace Phosphor.Dal5
         public override void onappend()
         {
             this.cmd.CommandText = "select @@IDENTITY";
-            object obj2 = this.cmd.ExecuteScalar();
-            if (obj2 != DBNull.Value)
-                this.autoid = Convert.ToInt64(obj2);
+            object id = this.cmd.ExecuteScalar();
+            if (id != DBNull.Value)
+                this.autoid = Convert.ToInt64(id);
         }
     }
 }

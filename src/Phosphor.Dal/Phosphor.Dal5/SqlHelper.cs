@@ -425,9 +425,9 @@ namespace Phosphor.Dal5
                 this.conn.Open();
                 this.cmd.CommandText = sql;
                 this.cmd.Connection = this.conn;
-                object obj2 = this.cmd.ExecuteScalar();
+                object cell = this.cmd.ExecuteScalar();
                 this.conn.Close();
-                return Convert.ToString(obj2);
+                return Convert.ToString(cell);
             }
             catch (Exception e)
             {
