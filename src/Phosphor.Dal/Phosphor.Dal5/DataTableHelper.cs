@@ -63,7 +63,6 @@ namespace Phosphor.Dal5
 		public override bool query()
 		{
 			for_in_idx = 0;
-			datatable = new DataTable();
 			datatable = Table.Clone();
 			DataRow[] drs = Table.Select(sql);
 			rowscount = drs.Length;

@@ -32,10 +32,9 @@ namespace Phosphor.Dal5
                 }
                 sw.Write("\r\n");
 
-                object[] columnValues = new object[dt.Columns.Count];
-                foreach (DataRow columnRowValues in dt.Rows)
+                foreach (DataRow row in dt.Rows)
                 {
-                    columnValues = columnRowValues.ItemArray;
+                    object[] columnValues = row.ItemArray;
                     for (int i = 0; i < dt.Columns.Count; i++)
                     {
                         sw.Write(columnValues[i]);

@@ -227,7 +227,7 @@ namespace Phosphor.Dal5
         public bool isexist(string sql)
         {
             
-            return (String.IsNullOrEmpty(this.get_first_cell(sql)) ? 0 : 1) != 0;
+            return !String.IsNullOrEmpty(this.get_first_cell(sql));
         }
         /// <summary>
         /// 判断一条语句成立（存在）
