@@ -14,22 +14,22 @@ namespace Phosphor.Dal5
             html.Write();
         }
         public void loop_page(string temphtml,string curpageclass){
-            int pagecount = sqlhelper.curpage / loop_step;
+            int firstpage = sqlhelper.curpage / loop_step;
             if (sqlhelper.curpage % loop_step == 0)
             {
-                pagecount--;
+                firstpage--;
             }
-            if (pagecount <= 0)
+            if (firstpage <= 0)
             {
-                pagecount = 0;
+                firstpage = 0;
             }
-            pagecount = pagecount * loop_step + 1;
-            int pagemax = pagecount + 4;
-            if (pagemax > sqlhelper.totalpage)
+            firstpage = firstpage * loop_step + 1;
+            int lastpage = firstpage + 4;
+            if (lastpage > sqlhelper.totalpage)
             {
-                pagemax = sqlhelper.totalpage;
+                lastpage = sqlhelper.totalpage;
             }
-            for (int i = pagecount; i <= pagemax; i++)
+            for (int i = firstpage; i <= lastpage; i++)
             {
                 html = html + temphtml.Replace("{curpage}", i.ToString()).Replace("{page_param}", sqlhelper.page_param.ToString()).Replace("{curpageclass}", (sqlhelper.curpage == i) ? ("class='" + curpageclass + "'") : "");
             }
