@@ -24,7 +24,7 @@ namespace Phosphor.Dal5
                 firstpage = 0;
             }
             firstpage = firstpage * loop_step + 1;
-            int lastpage = firstpage + 4;
+            int lastpage = firstpage + loop_step - 1;
             if (lastpage > sqlhelper.totalpage)
             {
                 lastpage = sqlhelper.totalpage;
